@@ -1,3 +1,4 @@
+using Dapper;
 using ElraVan.Core.Data;
 using System.Text.Json;
 

@@ -12,7 +12,7 @@ public static class Inventory
     /// </summary>
     public static long Apply(DbConnection c, DbTransaction tx, long productId,
         long qty, string type, double unitCost, string refType, long? refId, string reason,
-        string expiry, string batchNo, bool updateAvgCost = false)
+        string? expiry = null, string? batchNo = null, bool countsPurchased = false)
     {
         var p = c.QueryFirst<Product>("SELECT * FROM products WHERE id=@productId", new { productId }, tx);
         // The check runs only when allow_negative_stock is false. If the setting is absent, it
@@ -20,7 +20,7 @@ public static class Inventory
         if (qty < 0 && !Settings.GetBool("allow_negative_stock", true) && p.Stock + qty < 0)
             throw new BusinessException("err.no_stock", p.Name, Fmt.Qty(p.Stock, p.IsWeighted));
 
-        if (updateAvgCost && qty > 0)
+        if (countsPurchased && qty > 0)
         {
             // Quantities are divided by 1000 before the weighted average, and negative stock
             // counts as zero. Example: 2000 units held at cost 5 plus 1000 added at cost 8 gives
