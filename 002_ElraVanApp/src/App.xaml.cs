@@ -103,11 +103,11 @@ public partial class App : Application
         ElraVan.App.Controls.WebLink.StartIfEnabled();
 
         // With no valid key, the app continues only if the trial is active and the licence check
-        // reported Trial. Anything else goes to activation.
+        // reported Missing (no key). Anything else goes to activation.
         if (!CheckLicense())
         {
             // No valid key — fall back to the free trial.
-            if (!TrialActive || License.Status != LicenseStatus.Trial)
+            if (!TrialActive || License.Status != LicenseStatus.Missing)
             {
                 var act = new ActivationWindow();
                 // A null dialog result counts as cancel. After activation, the app needs either a

@@ -17,17 +17,17 @@ public partial class ActivationWindow : SdWindow
         CodeBox.Text = App.MachineCode;
         // A missing license object counts as not activated, so the trial or trial-ended message
         // applies.
-        var status = App.License?.Status ?? LicenseStatus.NotActivated;
-        if (status != LicenseStatus.NotActivated)
+        var status = App.License?.Status ?? LicenseStatus.Missing;
+        if (status != LicenseStatus.Missing)
             ShowStatus(Loc.T("lic." + status));
         // The trial button appears only while a trial runs and there is no other license status.
-        if (App.TrialActive && status == LicenseStatus.NotActivated)
+        if (App.TrialActive && status == LicenseStatus.Missing)
         {
             ShowStatus(Loc.T("trial.active", App.TrialState.DaysLeft), true);
             TrialBtn.Content = Loc.T("trial.continue", App.TrialState.DaysLeft);
             TrialBtn.Visibility = Visibility.Visible;
         }
-        else if (status == LicenseStatus.NotActivated)
+        else if (status == LicenseStatus.Missing)
             ShowStatus(Loc.T("trial.ended"));
         // Backup is offered only when sales or products already hold rows; an empty database shows
         // no button.
