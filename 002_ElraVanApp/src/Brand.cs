@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using ElraVan.Core;
 using ElraVan.Core.Services;
 
 namespace ElraVan.App;
@@ -114,7 +115,7 @@ public static class Brand
         LogoChanged += () => img.Dispatcher.Invoke(Set);
     }
 
-    public static byte[] ToPng(string file, int max)
+    public static byte[] ToPng(string file, int max = 512)
     {
         var bmp = new BitmapImage();
         bmp.BeginInit();

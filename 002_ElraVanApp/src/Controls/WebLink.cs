@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.IO;
 using System.Windows; using System.Windows.Controls; using System.Windows.Media; using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using ElraVan.Core;

@@ -56,7 +56,7 @@ public partial class InventoryPage : UserControl, IPage
 
     private void LoadStock()
     {
-        var list = Products.Search(SearchBox.Text, filter: Filter, top: 5000);
+        var list = Products.Search(SearchBox.Text, filter: Filter, limit: 5000);
         StockGrid.ItemsSource = list;
         // Stock is held in thousandths of a unit, so 2500 at price 400 counts as 2.5 × 400 = 1000.
         // Rows with zero or negative stock add nothing, and the total is cut to a whole number
@@ -119,7 +119,7 @@ public partial class InventoryPage : UserControl, IPage
             if (k.Key != Key.Enter) return;
             // If the barcode finds no product, the first search hit for the same text is used
             // instead. When nothing matches, a system sound plays.
-            var res = Products.Scan(scan.Text) ?? (Products.Search(scan.Text, top: 1).FirstOrDefault() is { } pp ? new ScanResult { Product = pp } : null);
+            var res = Products.Scan(scan.Text) ?? (Products.Search(scan.Text, limit: 1).FirstOrDefault() is { } pp ? new ScanResult { Product = pp } : null);
             scan.Clear();
             if (res == null) { System.Media.SystemSounds.Hand.Play(); return; }
             var existing = lines.FirstOrDefault(l => l.P.Id == res.Product.Id);

@@ -332,7 +332,7 @@ public partial class PosPage : UserControl, IPage
         if (p.IsWeighted && !r.FromScale)
         {
             var f = new FormDialog(Loc.T("pos.enter_weight", p.Name), 380, Loc.T("btn.add"))
-                .Number("w", Loc.T("pos.weight_kg"), _multiplier == 1000 ? null : _multiplier / 1000.0, integer: true, zeroOk: false, focus: true);
+                .Number("w", Loc.T("pos.weight_kg"), _multiplier == 1000 ? null : _multiplier / 1000.0, integer: false, zeroOk: false, focus: true);
             if (!f.Ask()) { FocusScan(); return; }
             qty = Fmt.ToMilli(f.D("w"));
         }
@@ -426,7 +426,7 @@ public partial class PosPage : UserControl, IPage
         long step = l.PackFactor > 0 ? l.PackFactor : 1000;
         var f = new FormDialog(Loc.T("pos.change_qty", l.Name), 380).Number("q",
             l.IsWeighted ? Loc.T("pos.weight_kg") : Loc.T("col.qty"),
-            (double)l.Qty / step, integer: true, zeroOk: false, focus: true);
+            (double)l.Qty / step, integer: !l.IsWeighted, zeroOk: false, focus: true);
         if (f.Ask()) l.Qty = (long)Math.Round(f.D("q") * step);
         FocusScan();
     }
@@ -644,7 +644,7 @@ public partial class PosPage : UserControl, IPage
         (Window.GetWindow(this) as Views.MainWindow)?.RefreshShift();
         // The drawer reacts only when the sale includes cash.
         if (sale.CashAmount > 0) CashDrawer.AfterCashSale();
-        if (dlg.PrintReceipt) ReceiptPrinter.TryPrint(sale.Id, silentReason: false);
+        if (dlg.PrintReceipt) ReceiptPrinter.TryPrint(sale.Id, copy: false);
 
         ResetCart();
         LoadQuickItems();
@@ -659,7 +659,7 @@ public partial class PosPage : UserControl, IPage
         if (id == 0) id = Db.Scalar<long?>("SELECT id FROM sales WHERE user_id=@u ORDER BY id DESC LIMIT 1",
             new { u = Session.UserId }) ?? 0;
         if (id == 0) { Ui.Toast(Loc.T("pos.no_last_sale"), false); return; }
-        ReceiptPrinter.TryPrint(id, silentReason: true);
+        ReceiptPrinter.TryPrint(id, copy: true);
         FocusScan();
     }
 

@@ -1,7 +1,10 @@
 using System.IO;
+using System.Windows;
+using System.Windows.Controls;
 using ElraVan.App.Printing;
 using ElraVan.App.Views;
 using ElraVan.Core.Services;
+using static ElraVan.App.Loc;
 
 // ── شاشة التقارير:«شاشة واحدة + قائمة خيارات يسار» كـ Windows فعلياً ─
 namespace ElraVan.App.Pages;

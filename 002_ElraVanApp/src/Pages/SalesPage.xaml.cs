@@ -59,15 +59,15 @@ namespace ElraVan.App.Pages
         }
 
         Sale? Current => Grid.SelectedItem as Sale;
-        void Reprint_Click(object s, RoutedEventArgs e) { if (Current != null) { ReceiptPrinter.TryPrint(Current.Id, reprint: true); Audit.Write("sale.reprint", Current.InvoiceNo); } }
-        void Preview_Click(object s, RoutedEventArgs e) { if (Current != null) ReceiptPrinter.Preview(Current.Id, reprint: true); }
+        void Reprint_Click(object s, RoutedEventArgs e) { if (Current != null) { ReceiptPrinter.TryPrint(Current.Id, copy: true); Audit.Write("sale.reprint", Current.InvoiceNo); } }
+        void Preview_Click(object s, RoutedEventArgs e) { if (Current != null) ReceiptPrinter.Preview(Current.Id, copy: true); }
 
         void Void_Click(object s, RoutedEventArgs e)
         {
             if (Current == null) return;
             var f = new FormDialog(Loc.T("ceo.void_sale") + " — " + Current.InvoiceNo, 440).Text("why", Loc.T("ceo.reason"), "", required: true);
             // Cancelling either the reason dialog or the confirmation leaves the sale untouched.
-            if (!f.Ask() || !Ui.Confirm(Loc.T("ceo.void_confirm", Current.InvoiceNo), confirm: true)) return;
+            if (!f.Ask() || !Ui.Confirm(Loc.T("ceo.void_confirm", Current.InvoiceNo), danger: true)) return;
             // The list and shift refresh only when Ui.Run reports success.
             if (Ui.Run(() => OwnerTools.VoidSale(Current.Id, f.S("why")))) { Load_Click(null, null); Ui.Toast(Loc.T("ceo.voided")); (Window.GetWindow(this) as MainWindow)?.RefreshShift(); }
         }

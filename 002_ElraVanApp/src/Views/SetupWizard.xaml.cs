@@ -186,7 +186,7 @@ public partial class SetupWizard : SdWindow
     private void Restore_Click(object s, RoutedEventArgs e)
     {
         var file = Ui.OpenFile("ElraVan backup|*.sdb;*.db|All|*.*");
-        if (file == null || !Ui.Confirm(Loc.T("backup.restore_confirm"), destructive: true)) return;
+        if (file == null || !Ui.Confirm(Loc.T("backup.restore_confirm"), danger: true)) return;
         if (!Ui.Run(() => BackupService.Restore(file))) return;
         // Reopen the database and reload settings so the restored contents are used from here on.
         Db.Init(AppPaths.Database);

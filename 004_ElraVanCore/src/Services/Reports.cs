@@ -331,8 +331,8 @@ public static class Reports
         public Totals Today = null!, Month = null!;
         public long LowStock, OutOfStock, Expiring, Expired, ProductCount;
         public long CustomerDebt, SupplierDebt;
-        public List<(string Day, long Net)> Last14 = [];
-        public List<(string Name, double Qty, long Net)> TopToday = [];
+        public List<(string Day, long Total)> Last14 = [];
+        public List<(string Name, double Qty, long Total)> TopToday = [];
         public List<Sale> RecentSales = [];
     }
 
