@@ -118,6 +118,8 @@ public sealed class RemoteDbTransaction(RemoteDbConnection connection, Isolation
         if (_done) throw new InvalidOperationException("The transaction has already ended.");
         _done = true;
         connection.Transaction = null;
+        // A dropped connection took its transaction with it (the host rolls it back), so there is nothing to roll back here.
+        if (op == Wire.Rollback && connection.State != ConnectionState.Open) return;
         connection.Request(op, null);
     }
 
