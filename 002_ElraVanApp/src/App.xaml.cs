@@ -100,7 +100,6 @@ public partial class App : Application
         Theme.Apply(Settings.Get("theme", "dark"));
         Fmt.CurrencySymbol = Settings.Get("currency_symbol", "د.ع");
         MachineCode = MachineId.GetCode();
-        ElraVan.App.Controls.WebLink.StartIfEnabled();
 
         // With no valid key, the app continues only if the trial is active and the licence check
         // reported Missing (no key). Anything else goes to activation.
@@ -115,6 +114,8 @@ public partial class App : Application
                 if (!(act.ShowDialog() ?? false) || (!CheckLicense() && !TrialActive)) { Shutdown(); return; }
             }
         }
+        // Tablets sell through this program, so the web till starts only behind the licence or trial.
+        ElraVan.App.Controls.WebLink.StartIfEnabled();
 
         // First run, or no user accounts yet: run the setup wizard.
         if (!Settings.GetBool("setup_done", false) || !Auth.HasUsers())
