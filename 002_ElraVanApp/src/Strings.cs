@@ -224,6 +224,7 @@ public static class Strings
         A("wiz.finish", "تەواوکردن", "إنهاء", "Finish");
 
         // ---------------- login / shift ----------------
+        A("login.title", "چوونەژوورەوە", "تسجيل الدخول", "Sign in");
         A("login.welcome", "بەخێربێیتەوە", "مرحباً بعودتك", "Welcome back");
         A("login.hint", "ناوی بەکارهێنەر و وشەی نهێنی بنووسە.", "اكتب اسم المستخدم وكلمة المرور.", "Enter your username and password.");
         A("login.user", "بەکارهێنەر", "المستخدم", "User");
@@ -838,6 +839,7 @@ public static class Strings
         A("ceo.voided", "هەڵوەشێنرایەوە و لە تۆماری چالاکییەکان نووسرا.", "تم الإلغاء وتسجيله في سجل النشاط.", "Voided and written to the activity log.");
         A("ceo.delete_payment", "سڕینەوەی ئەم پارەدانە (CEO)", "حذف هذه الدفعة (CEO)", "Delete this payment (CEO)");
         A("ceo.delete_payment_confirm", "پارەدانی {0} دەسڕدرێتەوە و باڵانس ڕاست دەکرێتەوە. بەردەوام بیت؟", "سيتم حذف الدفعة {0} وتصحيح الرصيد. متابعة؟", "The payment of {0} will be deleted and the balance corrected. Continue?");
+        A("owner.correction", "ڕاستکردنەوەی خاوەن", "تصحيح المالك", "Owner correction");
         A("ceo.only_payments", "تەنها دێڕی پارەدان دەسڕدرێتەوە.", "يمكن حذف أسطر الدفعات فقط.", "Only payment lines can be deleted.");
         A("ceo.right_click_hint", "CEO: کلیکی ڕاست لەسەر پارەدان بۆ سڕینەوە", "CEO: انقر بالزر الأيمن على دفعة لحذفها", "CEO: right-click a payment to delete it");
         A("err.already_void", "ئەم پسوولەیە پێشتر هەڵوەشێنراوەتەوە.", "تم إلغاء هذه الفاتورة مسبقاً.", "This invoice is already void.");

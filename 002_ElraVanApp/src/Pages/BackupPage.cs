@@ -151,8 +151,7 @@ public class BackupPage : UserControl, IPage
         Ui.Success(Loc.T("backup.restored_restart"));
         // A new instance of the same executable is started, then this one shuts down, so the
         // restored data is loaded from scratch.
-        Process.Start(Environment.ProcessPath!);
-        Application.Current.Shutdown();
+        Ui.Restart();
     }
 
 }

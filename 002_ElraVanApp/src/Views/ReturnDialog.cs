@@ -92,7 +92,7 @@ public class ReturnDialog : SdWindow
         root.Children.Add(strip);
 
         // ── lines ──
-        var grid = new DataGrid { ItemsSource = _rows, AutoGenerateColumns = false, CanUserAddRows = false, CanUserDeleteRows = false, RowHeight = 40 };
+        var grid = new DataGrid { ItemsSource = _rows, AutoGenerateColumns = false, IsReadOnly = false, CanUserAddRows = false, CanUserDeleteRows = false, RowHeight = 40 };
         grid.Columns.Add(new DataGridTextColumn { Header = Loc.T("col.product"), Binding = new Binding(nameof(Row.Name)), IsReadOnly = true, Width = new DataGridLength(2.4, DataGridLengthUnitType.Star) });
         grid.Columns.Add(new DataGridTextColumn { Header = Loc.T("col.sold"), Binding = new Binding(nameof(Row.SoldText)), IsReadOnly = true, Width = new DataGridLength(.8, DataGridLengthUnitType.Star) });
         grid.Columns.Add(new DataGridTextColumn { Header = Loc.T("col.returned"), Binding = new Binding(nameof(Row.ReturnedText)), IsReadOnly = true, Width = new DataGridLength(.8, DataGridLengthUnitType.Star) });
