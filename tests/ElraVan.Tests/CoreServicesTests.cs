@@ -136,13 +136,17 @@ public class CoreServicesTests
         Assert.Empty(Inventory.ProductBatches(yog));
         Assert.Equal(["ADJUST", "ADJUST", "COUNT", "WRITE_OFF"], Inventory.Moves(Shop.Today, Shop.Today, yog).Select(m => m.Type).Reverse());
 
+        Shop.Product("Water", "444", 500, 400, 5000);
         Sales.Complete([Shop.Line("333", 2000)], 0, new PaymentInfo { Cash = 2000 });
+        Sales.Complete([Shop.Line("444")], 0, new PaymentInfo { Cash = 500 });
+        // Profit 800 on yogurt and 100 on water: the most profitable comes first.
+        Assert.Equal(["Yogurt", "Water"], Reports.Build("profit_products", Shop.Today, Shop.Today).Rows.Select(r => r[0]));
         foreach (var kind in Reports.Kinds)
             Assert.Equal("rep." + kind, Reports.Build(kind, Shop.Today, Shop.Today).TitleKey);
-        Assert.Contains(new object[] { "@sum.net_sales", 2000.0 }, Reports.Build("sales_summary", Shop.Today, Shop.Today).Rows);
+        Assert.Contains(new object[] { "@sum.net_sales", 2500.0 }, Reports.Build("sales_summary", Shop.Today, Shop.Today).Rows);
 
         var d = Reports.Dashboard();
-        Assert.Equal((1L, 2000L, 1L, 14), (d.Today.Count, d.Today.Net, d.OutOfStock, d.Last14.Count));
+        Assert.Equal((2L, 2500L, 1L, 14), (d.Today.Count, d.Today.Net, d.OutOfStock, d.Last14.Count));
     }
 
     [Fact]

@@ -86,6 +86,7 @@ public static class Auth
             if (old.Role == "OWNER" && (u.Role != "OWNER" || !u.Active)
                 && Db.Scalar<long>("SELECT COUNT(*) FROM users WHERE role='OWNER' AND active=1 AND id<>@Id", u) == 0)
                 throw new BusinessException("err.last_owner");
+            if (!string.IsNullOrEmpty(newPassword) && newPassword.Length < 4) throw new BusinessException("err.password_short");
 
             Db.Exec("""
                 UPDATE users SET username=@Username, full_name=@FullName, role=@Role,
@@ -93,7 +94,6 @@ public static class Auth
                 """, u);
             if (!string.IsNullOrEmpty(newPassword))
             {
-                if (newPassword.Length < 4) throw new BusinessException("err.password_short");
                 Db.Exec("UPDATE users SET password_hash=@h WHERE id=@Id", new { h = Passwords.Hash(newPassword), u.Id });
             }
             Audit.Write("user.update", u.Username);

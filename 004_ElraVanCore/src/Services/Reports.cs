@@ -143,9 +143,9 @@ public static class Reports
             .Col("col.product").Col("col.qty", true).Col("col.sales", true);
         if (cost) r.Col("col.cost", true).Col("col.profit", true).Col("col.margin", true);
         foreach (var row in Db.Query<(string Name, long Qty, long Net, double Cost, long W)>(
-            @"SELECT i.name, SUM(i.qty - i.returned_qty), CAST(ROUND(SUM(i.total * (i.qty - i.returned_qty) * 1.0 / i.qty)) AS INTEGER),
-            SUM(i.unit_cost * (i.qty - i.returned_qty) / 1000.0), MAX(i.is_weighted) FROM sale_items i JOIN sales s ON s.id=i.sale_id
-            WHERE s.created_at BETWEEN @a AND @b GROUP BY i.product_id ORDER BY " + (byProfit ? "3 - 4" : "2") + " DESC LIMIT 300",
+            @"SELECT i.name, SUM(i.qty - i.returned_qty), CAST(ROUND(SUM(i.total * (i.qty - i.returned_qty) * 1.0 / i.qty)) AS INTEGER) AS net,
+            SUM(i.unit_cost * (i.qty - i.returned_qty) / 1000.0) AS cost, MAX(i.is_weighted) FROM sale_items i JOIN sales s ON s.id=i.sale_id
+            WHERE s.created_at BETWEEN @a AND @b GROUP BY i.product_id ORDER BY " + (byProfit ? "net - cost" : "2") + " DESC LIMIT 300",
             new { a = D(from), b = E(to) }))
         {
             var list = new List<object> { row.Name, Math.Round(row.Qty / 1000.0, 3), row.Net };
