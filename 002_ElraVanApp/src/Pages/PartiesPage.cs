@@ -140,9 +140,8 @@ public class PartiesPage : UserControl, IPage
                 // A payment appears in the Credit column, so that amount is shown for
                 // confirmation.
                 if (!Ui.Confirm(Loc.T("ceo.delete_payment_confirm", Core.Fmt.Money(l.Credit)))) return;
-                // The list selection, not the ledger row, decides whether the customer or the
-                // supplier payment routine runs.
-                bool cust = _list.SelectedItem is Core.Data.Customer;
+                // The page, customers or suppliers, decides which payment routine runs.
+                bool cust = _customers;
                 if (Ui.Run(() => { if (cust) Core.Services.OwnerTools.DeleteCustomerPayment(pid); else Core.Services.OwnerTools.DeleteSupplierPayment(pid); }))
                 {
                     // Load swaps the ItemsSource and clears the selection. Selection is restored

@@ -257,7 +257,7 @@ public partial class SettingsPage : UserControl, Views.IPage
             TextWrapping = TextWrapping.Wrap, AcceptsReturn = true };
         var newKey = new Button { Content = Loc.T("net.new_key"), HorizontalAlignment = System.Windows.HorizontalAlignment.Left, Margin = new Thickness(0, 8, 0, 0) };
         // Changes only the in-memory key. Clients need the new key once Apply has stored it.
-        newKey.Click += (_, _) => { cfg.Key = NetConfig.NewKey(); hostInfo.Text = $"IP: {ips}\nPort: {cfg.Port}\nKey: {cfg.Key}"; };
+        newKey.Click += (_, _) => { cfg.Key = NetConfig.NewKey(); hostInfo.Text = $"IP: {(ips.Length == 0 ? "—" : ips)}\nPort: {cfg.Port}\nKey: {cfg.Key}"; };
         // Computed once when the card is built and not refreshed while the page stays open.
         var hostStatus = new TextBlock
         {

@@ -101,8 +101,10 @@ public class UsersPage : UserControl, IPage
         u.Active = dlg.B("active");
         // Permissions are stored as a comma-separated list of keys, in Perm.All order.
         u.Permissions = string.Join(",", boxes.Where(b => b.Value.IsChecked == true).Select(b => b.Key));
-        // The grid is reloaded and the toast shown only when the save succeeds.
+        // The grid is reloaded either way, so a failed save leaves no unsaved edits on show; the
+        // toast only when the save succeeds.
         if (Ui.Run(() => Auth.Save(u, dlg.S("pwd")))) { OnShown(); Ui.Toast(Loc.T("msg.saved"), true); }
+        else OnShown();
     }
 
     private void OwnPassword()

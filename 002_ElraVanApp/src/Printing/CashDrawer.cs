@@ -67,8 +67,8 @@ public static class CashDrawer
                 StartPagePrinter(h);
                 // A short write counts as failure.
                 bool ok = WritePrinter(h, data, data.Length, out int wrote) && wrote == data.Length;
-                EndPagePrinter(h);
                 if (!ok) error = "WritePrinter: " + Marshal.GetLastWin32Error();
+                EndPagePrinter(h);
                 return ok;
             }
             finally { EndDocPrinter(h); }

@@ -111,10 +111,11 @@ public static class ReceiptPrinter
 
     public static void TryPrint(long saleId, bool copy)
     {
+        FrameworkElement? doc = null;
         try
         {
             string printer = Settings.Get("printer", "");
-            var doc = Build(saleId, copy);
+            doc = Build(saleId, copy);
             // With no printer configured the preview is shown instead, and the sale is not marked
             // printed.
             if (string.IsNullOrWhiteSpace(printer)) { Preview(saleId, copy); return; }
@@ -126,8 +127,9 @@ public static class ReceiptPrinter
         {
             Log.Error("receipt print", ex);
             Ui.Error(Loc.T("print.failed") + "\n" + ex.Message);
-            // After a failure the preview still lets the user pick a printer by hand.
-            Preview(saleId, copy);
+            // After a print failure the preview still lets the user pick a printer by hand; a
+            // receipt that could not be built has no preview.
+            if (doc != null) Preview(saleId, copy);
         }
     }
 

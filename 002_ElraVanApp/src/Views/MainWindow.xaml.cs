@@ -70,7 +70,9 @@ public partial class MainWindow : SdWindow
         System.Threading.Tasks.Task.Run(() => BackupService.CloudBackupIfDue()); // and once at startup
 
         _toastTimer.Tick += (_, _) => { Toast.Visibility = Visibility.Collapsed; _toastTimer.Stop(); };
-        Loc.I.PropertyChanged += (_, _) => RefreshTexts();
+        System.ComponentModel.PropertyChangedEventHandler texts = (_, _) => RefreshTexts();
+        Loc.I.PropertyChanged += texts;
+        Closed += (_, _) => { Loc.I.PropertyChanged -= texts; _clock.Stop(); };
         RefreshTexts();
         RefreshShift();
         CheckLicenseBanner();
