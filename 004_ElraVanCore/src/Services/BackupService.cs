@@ -47,8 +47,8 @@ public static class BackupService
 
     /// <summary>
     /// A file passes only if it opens read-only, passes the integrity check, has the settings,
-    /// products and sales tables, and has user_version 2 or lower. Any exception counts as a
-    /// failure, with its message returned.
+    /// products and sales tables, and has a user_version no higher than Db.SchemaVersion. Any
+    /// exception counts as a failure, with its message returned.
     /// </summary>
     public static bool Verify(string file, out string message)
     {
@@ -65,7 +65,7 @@ public static class BackupService
                 "SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name IN ('settings','products','sales')");
             if (tables < 3) { message = "not a ElraVan database"; return false; }
             var version = c.ExecuteScalar<int>("PRAGMA user_version");
-            if (version > 2) { message = "newer version"; return false; }
+            if (version > Db.SchemaVersion) { message = "newer version"; return false; }
             return true;
         }
         catch (Exception ex)

@@ -21,7 +21,7 @@ public static class OwnerTools
         // Only the quantity not already returned is taken back.
         var lines = Sales.Items(saleId)
             .Where(i => i.Qty - i.ReturnedQty > 0)
-            .Select(i => (i.Id, Qty: i.Qty - i.ReturnedQty, WeightWasted: true)).ToList();
+            .Select(i => (i.Id, Qty: i.Qty - i.ReturnedQty, Restock: true)).ToList();
         string? ret = null;
         if (lines.Count > 0)
         {

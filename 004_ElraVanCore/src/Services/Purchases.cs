@@ -76,7 +76,7 @@ public static class Purchases
             {
                 long due = total - paid;
                 // A purchase adds its unpaid part to the supplier balance; a return subtracts it.
-                long delta = type == "PURCHASE" ? due : -(total - paid);
+                long delta = type == "PURCHASE" ? due : -due;
                 c.Execute("UPDATE suppliers SET balance=balance+@delta WHERE id=@supplierId", new { delta, supplierId }, tx);
             }
             if (paid > 0 && paidFromDrawer)
