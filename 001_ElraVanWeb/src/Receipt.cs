@@ -36,10 +36,10 @@ internal static class Receipt
         sb.Append($"<h1>{E(Settings.Get("market_name", ""))}</h1>");
         var addr = Settings.Get("market_address", "");
         if (!string.IsNullOrWhiteSpace(addr)) sb.Append($"<div class='c'>{E(addr)}</div>");
-        var pho = Settings.Get("market_phone", "");
+        var phone = Settings.Get("market_phone", "");
         // Phone, invoice number and time are forced left-to-right so digits and separators keep
         // their order in an RTL layout.
-        if (!string.IsNullOrWhiteSpace(pho)) sb.Append($"<div class='c' dir='ltr'>{E(pho)}</div>");
+        if (!string.IsNullOrWhiteSpace(phone)) sb.Append($"<div class='c' dir='ltr'>{E(phone)}</div>");
         sb.Append($"<hr><div class='c' dir='ltr'>{E(s.InvoiceNo)} · {E(s.CreatedAt)}</div>" +
                   $"<div class='c'>{E(s.Username)}{(string.IsNullOrEmpty(s.CustomerName) ? "" : " · " + E(s.CustomerName))}</div><hr>");
 
