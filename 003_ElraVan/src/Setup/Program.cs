@@ -236,7 +236,7 @@ namespace ElraVan.Setup
             // rounded template
             var border = new FrameworkElementFactory(typeof(Border), "bd");
             border.SetValue(Border.CornerRadiusProperty, new CornerRadius(10));
-            border.SetValue(Border.BackgroundProperty, primary ? (object)Brand : Ghost);
+            border.SetValue(Border.BackgroundProperty, primary ? Brand : Ghost);
             // Template binding passes the Button's own Padding through to the border.
             border.SetValue(Border.PaddingProperty, new TemplateBindingExtension(Button.PaddingProperty));
             var cp = new FrameworkElementFactory(typeof(ContentPresenter));
