@@ -52,11 +52,11 @@ public class AboutPage : UserControl, IPage
 
         var sysCard = new StackPanel();
         sysCard.Children.Add(P.H2("about.system"));
-        Kv2("about.version", typeof(App).Assembly.GetName().Version?.ToString(3) ?? "1.0.0", ref sysCard);
-        Kv2("about.data_folder", AppPaths.Root, ref sysCard);
+        KvWrapped("about.version", typeof(App).Assembly.GetName().Version?.ToString(3) ?? "1.0.0", ref sysCard);
+        KvWrapped("about.data_folder", AppPaths.Root, ref sysCard);
         // The "-wal" file is added so pending write-ahead data counts. Example: 5,242,880 +
         // 1,048,576 bytes shows "6.00 MB".
-        Kv2("about.db_size", File.Exists(AppPaths.Database)
+        KvWrapped("about.db_size", File.Exists(AppPaths.Database)
             ? $"{(new FileInfo(AppPaths.Database).Length + (File.Exists(AppPaths.Database + "-wal") ? new FileInfo(AppPaths.Database + "-wal").Length : 0)) / 1024.0 / 1024.0:0.00} MB"
             : "—", ref sysCard);
         var open = new Button { Content = Loc.T("about.open_folder"), HorizontalAlignment = HorizontalAlignment.Left, Margin = new Thickness(0, 12, 0, 0) };
@@ -129,7 +129,7 @@ public class AboutPage : UserControl, IPage
     /// <summary>
     /// The label has a fixed 170-wide column and the value wraps, so long paths stay readable.
     /// </summary>
-    private static void Kv2(string key, string value, ref StackPanel card)
+    private static void KvWrapped(string key, string value, ref StackPanel card)
     {
         var dock = new DockPanel { Margin = new Thickness(0, 5, 0, 5) };
         var k = new TextBlock { Text = Loc.T(key), Style = P.S("MutedText"), Width = 170 };
