@@ -221,8 +221,8 @@ public class CashPage : UserControl, IPage
         _buttons.Children.Add(closeBtn);
 
         // Closing someone else's shift needs the CASH permission and a role other than cashier
-        var mine = sh.UserId == Session.UserId || Session.Can("CASH") && Session.User!.Role != "CASHIER";
-        closeBtn.IsEnabled = mine;
+        var canClose = sh.UserId == Session.UserId || Session.Can("CASH") && Session.User!.Role != "CASHIER";
+        closeBtn.IsEnabled = canClose;
     }
 
     private void InOut(int sign)
