@@ -90,7 +90,7 @@ public partial class DashboardPage : UserControl, IPage
             Margin = new Thickness(6, 0, 6, 0),
             Padding = new Thickness(18, 16, 18, 16)
         };
-        var grid = new DockPanel();
+        var dock = new DockPanel();
         var iconBox = new Border
         {
             Width = 42, Height = 42, CornerRadius = new CornerRadius(12),
@@ -102,7 +102,7 @@ public partial class DashboardPage : UserControl, IPage
         icon.SetResourceReference(TextBlock.ForegroundProperty, color);
         iconBox.Child = icon;
         DockPanel.SetDock(iconBox, Dock.Left);
-        grid.Children.Add(iconBox);
+        dock.Children.Add(iconBox);
         var text = new StackPanel();
         text.Children.Add(new TextBlock { Text = title, Style = (Style)FindResource("Label") });
         text.Children.Add(new TextBlock
@@ -114,8 +114,8 @@ public partial class DashboardPage : UserControl, IPage
         });
         if (!string.IsNullOrEmpty(sub))
             text.Children.Add(new TextBlock { Text = sub, Style = (Style)FindResource("MutedText"), FontSize = 12, Margin = new Thickness(0, 2, 0, 0) });
-        grid.Children.Add(text);
-        card.Child = grid;
+        dock.Children.Add(text);
+        card.Child = dock;
         return card;
     }
 
