@@ -61,9 +61,8 @@ public class ReportsPage : UserControl, IPage
                 return (first, first.AddMonths(1).AddDays(-1)); })
         })
         {
-            var f = range;
             var b = new Button { Content = T(key), Style = P.S("Ghost"), Margin = new Thickness(4, 0, 0, 0), Padding = new Thickness(10, 4, 10, 4) };
-            b.Click += (_, _) => { var (a, z) = f(); _from.SelectedDate = a; _to.SelectedDate = z; Run(); };
+            b.Click += (_, _) => { var (a, z) = range(); _from.SelectedDate = a; _to.SelectedDate = z; Run(); };
             filters.Children.Add(b);
         }
         exportBar.Children.Add(filters);
@@ -98,11 +97,10 @@ public class ReportsPage : UserControl, IPage
         _grid.Columns.Clear();
         for (int c = 0; c < _current.Columns.Count; c++)
         {
-            int i = c;
             _grid.Columns.Add(new DataGridTextColumn
             {
                 Header = T(_current.Columns[c]),
-                Binding = new System.Windows.Data.Binding($"[{i}]"),
+                Binding = new System.Windows.Data.Binding($"[{c}]"),
                 Width = new DataGridLength(c == 0 ? 2 : 1, DataGridLengthUnitType.Star),
                 ElementStyle = _current.Numeric[c] ? P.S("NumCell") : null
             });
