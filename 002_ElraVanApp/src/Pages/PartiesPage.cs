@@ -141,8 +141,7 @@ public class PartiesPage : UserControl, IPage
                 // confirmation.
                 if (!Ui.Confirm(Loc.T("ceo.delete_payment_confirm", Core.Fmt.Money(l.Credit)))) return;
                 // The page, customers or suppliers, decides which payment routine runs.
-                bool cust = _customers;
-                if (Ui.Run(() => { if (cust) Core.Services.OwnerTools.DeleteCustomerPayment(pid); else Core.Services.OwnerTools.DeleteSupplierPayment(pid); }))
+                if (Ui.Run(() => { if (_customers) Core.Services.OwnerTools.DeleteCustomerPayment(pid); else Core.Services.OwnerTools.DeleteSupplierPayment(pid); }))
                 {
                     // Load swaps the ItemsSource and clears the selection. Selection is restored
                     // by position, not by Id, so a reordered or shorter list can land on another
