@@ -143,7 +143,7 @@ public class ProductDialog : SdWindow
         foreach (var cb in new[] { _weighted, _expiry, _active }) { cb.Margin = new System.Windows.Thickness(0, 0, 22, 0); flags.Children.Add(cb); }
         Field(null!, flags, 0, 3);
         body.Children.Add(g);
-        Field2(body);
+        NotesField(body);
 
         // صورة المنتج.
         body.Children.Add(ImageBlock());
@@ -156,7 +156,7 @@ public class ProductDialog : SdWindow
         Loaded += (_, _) => { if (_scanFirst && _firstCode is not null) _firstCode.Focus(); else _name.Focus(); };
     }
 
-    private void Field2(StackPanel body)
+    private void NotesField(StackPanel body)
     {
         body.Children.Add(new TextBlock { Text = Loc.T("col.note"), Style = (System.Windows.Style)FindResource("Label"), Margin = new System.Windows.Thickness(2, 12, 2, 4) });
         _notes.AcceptsReturn = true; _notes.MinHeight = 60;
