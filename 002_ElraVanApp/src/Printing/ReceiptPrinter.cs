@@ -23,59 +23,59 @@ public static class ReceiptPrinter
         if (Settings.GetBool("receipt_logo", true)) root.Children.Add(Brand.MarketLogo != null
             ? new Image { Source = Brand.MarketLogo, MaxWidth = W * 0.7, MaxHeight = 90, Stretch = System.Windows.Media.Stretch.Uniform, Margin = new Thickness(0, 0, 0, 6) }
             : new Image { Source = PrintUtil.Img("logo-receipt.png"), Width = W * 0.78, Margin = new Thickness(0, 0, 0, 6) });
-        root.Children.Add(Hc(Settings.Get("market_name", ""), fs + 4, true, TextAlignment.Center));
+        root.Children.Add(TextLine(Settings.Get("market_name", ""), fs + 4, true, TextAlignment.Center));
         var maddr = Settings.Get("market_address", "");
-        if (!string.IsNullOrWhiteSpace(maddr)) root.Children.Add(Hc(maddr, 0, false, TextAlignment.Center));
+        if (!string.IsNullOrWhiteSpace(maddr)) root.Children.Add(TextLine(maddr, 0, false, TextAlignment.Center));
         var mphone = Settings.Get("market_phone", "");
         // The phone number is forced left-to-right so its digits and symbols keep their order in a
         // right-to-left layout.
-        if (!string.IsNullOrWhiteSpace(mphone)) { var _p = Hc(mphone, 0, false, TextAlignment.Center); _p.FlowDirection = System.Windows.FlowDirection.LeftToRight; root.Children.Add(_p); }
-        if (copy) root.Children.Add(Hc("— " + Loc.T("rcpt.copy") + " —", fs + 1, true, TextAlignment.Center));
+        if (!string.IsNullOrWhiteSpace(mphone)) { var _p = TextLine(mphone, 0, false, TextAlignment.Center); _p.FlowDirection = System.Windows.FlowDirection.LeftToRight; root.Children.Add(_p); }
+        if (copy) root.Children.Add(TextLine("— " + Loc.T("rcpt.copy") + " —", fs + 1, true, TextAlignment.Center));
 
         root.Children.Add(Line());
-        root.Children.Add(He(Loc.T("rcpt.invoice"), sale.InvoiceNo, true));
-        root.Children.Add(He(Loc.T("col.date"), Clock.Parse(sale.CreatedAt).ToString("yyyy-MM-dd HH:mm")));
-        root.Children.Add(He(Loc.T("rcpt.cashier"), sale.Username ?? ""));
-        if (!string.IsNullOrEmpty(sale.CustomerName)) root.Children.Add(He(Loc.T("col.customer"), sale.CustomerName));
+        root.Children.Add(Row(Loc.T("rcpt.invoice"), sale.InvoiceNo, true));
+        root.Children.Add(Row(Loc.T("col.date"), Clock.Parse(sale.CreatedAt).ToString("yyyy-MM-dd HH:mm")));
+        root.Children.Add(Row(Loc.T("rcpt.cashier"), sale.Username ?? ""));
+        if (!string.IsNullOrEmpty(sale.CustomerName)) root.Children.Add(Row(Loc.T("col.customer"), sale.CustomerName));
         root.Children.Add(Line());
         foreach (var it in items)
         {
-            root.Children.Add(Hc(it.Name, 0, true, TextAlignment.Left));
-            root.Children.Add(He(it.QtyText + " × " + Fmt.Money(it.UnitPrice) + (it.Discount > 0 ? "  (-" + Fmt.Money(it.Discount) + ")" : ""), Fmt.Money(it.Total)));
+            root.Children.Add(TextLine(it.Name, 0, true, TextAlignment.Left));
+            root.Children.Add(Row(it.QtyText + " × " + Fmt.Money(it.UnitPrice) + (it.Discount > 0 ? "  (-" + Fmt.Money(it.Discount) + ")" : ""), Fmt.Money(it.Total)));
         }
         root.Children.Add(Line());
-        root.Children.Add(He(Loc.T("pos.subtotal"), Fmt.Money(sale.Subtotal)));
-        if (sale.Discount > 0) root.Children.Add(He(Loc.T("pos.discount"), "-" + Fmt.Money(sale.Discount)));
-        root.Children.Add(He(Loc.T("pos.total"), Fmt.MoneyC(sale.Total), true, fs + 5));
+        root.Children.Add(Row(Loc.T("pos.subtotal"), Fmt.Money(sale.Subtotal)));
+        if (sale.Discount > 0) root.Children.Add(Row(Loc.T("pos.discount"), "-" + Fmt.Money(sale.Discount)));
+        root.Children.Add(Row(Loc.T("pos.total"), Fmt.MoneyC(sale.Total), true, fs + 5));
         root.Children.Add(Line());
         // This shows the amount tendered, not the cash share, and appears when either one is
         // positive.
-        if (sale.CashAmount > 0 || sale.Tendered > 0) root.Children.Add(He(Loc.T("pay.cash_received"), Fmt.Money(sale.Tendered)));
-        if (sale.ChangeAmount > 0) root.Children.Add(He(Loc.T("pay.change"), Fmt.Money(sale.ChangeAmount)));
-        if (sale.CardAmount > 0) root.Children.Add(He(Loc.T("pay.card"), Fmt.Money(sale.CardAmount)));
+        if (sale.CashAmount > 0 || sale.Tendered > 0) root.Children.Add(Row(Loc.T("pay.cash_received"), Fmt.Money(sale.Tendered)));
+        if (sale.ChangeAmount > 0) root.Children.Add(Row(Loc.T("pay.change"), Fmt.Money(sale.ChangeAmount)));
+        if (sale.CardAmount > 0) root.Children.Add(Row(Loc.T("pay.card"), Fmt.Money(sale.CardAmount)));
         if (sale.CreditAmount > 0)
         {
-            root.Children.Add(He(Loc.T("pay.credit"), Fmt.Money(sale.CreditAmount)));
+            root.Children.Add(Row(Loc.T("pay.credit"), Fmt.Money(sale.CreditAmount)));
             // The balance is read from the customer record when the receipt is built, so a reprint
             // shows the current balance rather than the one at sale time. It is 0 with no customer
             // or when the lookup returns null.
             long bal = sale.CustomerId.HasValue ? Customers.Get(sale.CustomerId.Value)?.Balance ?? 0 : 0;
-            root.Children.Add(He(Loc.T("rcpt.balance"), Fmt.Money(bal), true));
+            root.Children.Add(Row(Loc.T("rcpt.balance"), Fmt.Money(bal), true));
         }
-        if (sale.ReturnedTotal > 0) root.Children.Add(He(Loc.T("col.returns"), "-" + Fmt.Money(sale.ReturnedTotal)));
+        if (sale.ReturnedTotal > 0) root.Children.Add(Row(Loc.T("col.returns"), "-" + Fmt.Money(sale.ReturnedTotal)));
 
         // باركود الفاتورة ثم النص تحته
         var bc = PrintUtil.Barcode(sale.InvoiceNo, 34, narrow ? 1.0 : 1.2);
         bc.HorizontalAlignment = HorizontalAlignment.Center;
         bc.Margin = new Thickness(0, 8, 0, 2);
         root.Children.Add(bc);
-        var bcTxt = Hc(sale.InvoiceNo, fs - 1, false, TextAlignment.Center);
+        var bcTxt = TextLine(sale.InvoiceNo, fs - 1, false, TextAlignment.Center);
         bcTxt.FlowDirection = System.Windows.FlowDirection.LeftToRight;
         root.Children.Add(bcTxt);
         var footer = Settings.Get("receipt_footer", "");
-        if (!string.IsNullOrWhiteSpace(footer)) { root.Children.Add(Line()); root.Children.Add(Hc(footer, 0, true, TextAlignment.Center)); }
+        if (!string.IsNullOrWhiteSpace(footer)) { root.Children.Add(Line()); root.Children.Add(TextLine(footer, 0, true, TextAlignment.Center)); }
         // 2.5 below the base size, for example 9 at 11.5.
-        var brand = Hc("ElraVan POS", fs - 2.5, false, TextAlignment.Center); brand.Opacity = 0.6;
+        var brand = TextLine("ElraVan POS", fs - 2.5, false, TextAlignment.Center); brand.Opacity = 0.6;
         brand.Margin = new Thickness(0, 6, 0, 10);
         root.Children.Add(brand);
         return PrintUtil.Measure(root, W);
@@ -83,7 +83,7 @@ public static class ReceiptPrinter
         static UIElement Line() => new Border { BorderBrush = Brushes.Black, BorderThickness = new Thickness(0, 0, 0, 1), Margin = new Thickness(0, 5, 0, 5), Opacity = 0.6 };
 
         // A size of 0 means the base font size fs.
-        TextBlock Hc(string s, double size = 0, bool bold = false, TextAlignment a = TextAlignment.Center) => new TextBlock
+        TextBlock TextLine(string s, double size = 0, bool bold = false, TextAlignment a = TextAlignment.Center) => new TextBlock
         {
             Text = s,
             FontSize = size > 0 ? size : fs,
@@ -93,10 +93,10 @@ public static class ReceiptPrinter
             Foreground = Brushes.Black
         };
 
-        UIElement He(string label, string value, bool bold = false, double size = 0)
+        UIElement Row(string label, string value, bool bold = false, double size = 0)
         {
             var row = new DockPanel { Margin = new Thickness(0, 1, 0, 1) };
-            var v = Hc(value, size, bold, TextAlignment.Right);
+            var v = TextLine(value, size, bold, TextAlignment.Right);
             // Amounts stay left-to-right so minus signs and digits keep their order in a
             // right-to-left receipt.
             v.FlowDirection = System.Windows.FlowDirection.LeftToRight;
@@ -104,7 +104,7 @@ public static class ReceiptPrinter
             // child fills the space that is left.
             DockPanel.SetDock(v, Dock.Right);
             row.Children.Add(v);
-            row.Children.Add(Hc(label, size, bold, TextAlignment.Left));
+            row.Children.Add(TextLine(label, size, bold, TextAlignment.Left));
             return row;
         }
     }
