@@ -42,16 +42,16 @@ public static class WebLink
         // 33-module matrix at px 150 gives scale 4 and a 132-pixel square. If px is smaller than
         // the matrix, scale stays 1.
         int n = m.Width, scale = Math.Max(1, px / n), w = n * scale, stride = w * 4;
-        var px2 = new byte[w * stride];
+        var pixels = new byte[w * stride];
         for (int y = 0; y < w; y++)
             for (int x = 0; x < w; x++)
             {
                 // Dark modules become black and light ones white. Alpha is always 255, so the
                 // bitmap is fully opaque.
                 byte c = m[x / scale, y / scale] ? (byte)0 : (byte)255;
-                int i = y * stride + x * 4; px2[i] = px2[i + 1] = px2[i + 2] = c; px2[i + 3] = 255;
+                int i = y * stride + x * 4; pixels[i] = pixels[i + 1] = pixels[i + 2] = c; pixels[i + 3] = 255;
             }
-        var bmp = BitmapSource.Create(w, w, 96, 96, PixelFormats.Bgra32, null, px2, stride);
+        var bmp = BitmapSource.Create(w, w, 96, 96, PixelFormats.Bgra32, null, pixels, stride);
         // Frozen, so it can be handed across threads and rendered without change tracking.
         bmp.Freeze();
         return bmp;
@@ -149,14 +149,14 @@ public static class WebLink
                 urlBox.SetResourceReference(Control.ForegroundProperty, "Cyan");
                 stack.Children.Add(urlBox);
 
-                var row2 = new StackPanel { Orientation = Orientation.Horizontal };
+                var buttonRow = new StackPanel { Orientation = Orientation.Horizontal };
                 var copy = new Button { Content = "📋  " + Loc.T("web.copy"), Style = (Style)Application.Current.FindResource("Primary"), Margin = new Thickness(0, 0, 8, 0) };
                 // Clipboard errors are ignored, and the toast is shown either way.
                 copy.Click += (_, _) => { try { Clipboard.SetText(url); } catch { } Ui.Toast(Loc.T("web.copied", url), true); };
                 var open = new Button { Content = Loc.T("web.open") };
                 open.Click += (_, _) => { try { Process.Start(new ProcessStartInfo($"http://localhost:{WebPos.Port}") { UseShellExecute = true }); } catch { } };
-                row2.Children.Add(copy); row2.Children.Add(open);
-                stack.Children.Add(row2);
+                buttonRow.Children.Add(copy); buttonRow.Children.Add(open);
+                stack.Children.Add(buttonRow);
                 stack.Children.Add(new TextBlock { Text = Loc.T("web.scan_qr"), FontSize = 11, Margin = new Thickness(0, 6, 0, 0) }.Muted());
 
                 row.Children.Add(qrWrap);
@@ -202,12 +202,12 @@ public static class WebLink
             return cardC;
         }
 
-        var row3 = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 0, 0, 10) };
-        row3.Children.Add(new TextBlock { Text = Loc.T("web.port") + ":", VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 8, 0) }.Muted());
-        row3.Children.Add(port);
+        var portRow = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 0, 0, 10) };
+        portRow.Children.Add(new TextBlock { Text = Loc.T("web.port") + ":", VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 8, 0) }.Muted());
+        portRow.Children.Add(port);
 
         card.Children.Add(enable);
-        card.Children.Add(row3);
+        card.Children.Add(portRow);
         card.Children.Add(list);
         card.Children.Add(status);
         card.Children.Add(fw);
