@@ -198,8 +198,7 @@ public static class WebLink
         if (Db.IsRemote)
         {
             card.Children.Add(new TextBlock { Text = Loc.T("web.on_client"), TextWrapping = TextWrapping.Wrap }.Muted());
-            var cardC = new Border { Style = (Style)Application.Current.FindResource("Card"), Child = card, Margin = new Thickness(0, 0, 0, 14) };
-            return cardC;
+            return new Border { Style = (Style)Application.Current.FindResource("Card"), Child = card, Margin = new Thickness(0, 0, 0, 14) };
         }
 
         var portRow = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 0, 0, 10) };
