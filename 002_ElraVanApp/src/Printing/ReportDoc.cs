@@ -31,7 +31,7 @@ public static class ReportDoc
         var t = new Table { CellSpacing = 0 };
         t.Columns.Add(new TableColumn { Width = new GridLength(1, GridUnitType.Star) });
         t.Columns.Add(new TableColumn { Width = new GridLength(200) });
-        var rg1 = new TableRowGroup(); var rh = new TableRow(); rg1.Rows.Add(rh); t.RowGroups.Add(rg1);
+        var headerGroup = new TableRowGroup(); var rh = new TableRow(); headerGroup.Rows.Add(rh); t.RowGroups.Add(headerGroup);
         var left = new TableCell();
         left.Blocks.Add(new Paragraph(new Run(Loc.T(r.TitleKey))) { FontSize = 20, FontWeight = FontWeights.Bold, Margin = new Thickness(0) });
         left.Blocks.Add(new Paragraph(new Run(Settings.Get("market_name", ""))) { FontSize = 12, Margin = new Thickness(0, 4, 0, 0) });
