@@ -305,8 +305,8 @@ public partial class MainWindow : SdWindow
     private void CheckForUpdate()
     {
         // Owner/manager only: a cashier must not bump into a surprise install prompt.
-        var me = Session.User?.Role;
-        if (me is not ("OWNER" or "MANAGER")) return;
+        var role = Session.User?.Role;
+        if (role is not ("OWNER" or "MANAGER")) return;
         try
         {
             var found = Updater.FindNewer();
